@@ -18,12 +18,12 @@ namespace LyrikString.Tests
 		{
 			Strings s = new Strings();
 			Assert.Equal("US-ASCII", s.DefaultCharset);
-			Assert.Equal(new byte[] { 0x3F }, s.toByteArray("é", Strings.Encodings.ASCII));
-			s.DefaultCharset = "iso-8859-1";
+			Assert.Equal(new byte[] { 0x3F }, s.toByteArray("€", Strings.Encodings.ASCII));
+			s.DefaultCharset = "windows-1252";
 			string name = s.DefaultCharset;
 			Assert.NotEqual("US-ASCII", name);
-			Assert.Equal(new byte[] { 0xE9 }, s.toByteArray("é", Strings.Encodings.ASCII));
-			Assert.Equal("é", s.fromByteArray(new byte[] { 0xE9 }, Strings.Encodings.ASCII));
+			Assert.Equal(new byte[] { 0x80 }, s.toByteArray("€", Strings.Encodings.ASCII));
+			Assert.Equal("€", s.fromByteArray(new byte[] { 0x80 }, Strings.Encodings.ASCII));
 			s.DefaultCharset = "no-such-charset";
 			Assert.Equal(name, s.DefaultCharset);
 		}
