@@ -126,9 +126,9 @@ namespace LyrikString
 		//	- fromByteFile
 		public string fromByteFile(string InputFromFile)
 		{
-			// Strings of four chars or fewer return empty, and four chars are needed for the BOM
+			// Strings of fewer than four chars return empty, and four chars are needed for the BOM
 			// checks below.
-			if(InputFromFile.Length > 4)
+			if(InputFromFile.Length >= 4)
 			{
 				byte[] b = toByteArray(InputFromFile, Encodings.Binary);
 				// UTF-32 must be tested before UTF-16 because FF FE 00 00 also starts with the
@@ -352,7 +352,7 @@ namespace LyrikString
 				long p;
 				// When writing past the start, the encoding of the file's existing mark overrides
 				// Encode, so the added text matches the file.
-				if(fileIO.Position > 4)
+				if(fileIO.Position >= 4)
 				{
 					b = new byte[4];
 					p = fileIO.Position;

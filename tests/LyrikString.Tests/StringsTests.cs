@@ -71,6 +71,8 @@ namespace LyrikString.Tests
 			Assert.Equal("h?llo", s.fromByteFile("h\xE9llo"));
 			s.DefaultCharset = "iso-8859-1";
 			Assert.Equal("h\xE9llo", s.fromByteFile("h\xE9llo"));
+			Assert.Equal("a", s.fromByteFile(s.toByteFile("a", Strings.Encodings.UTF8)));
+			Assert.Equal("abcd", s.fromByteFile("abcd"));
 			Assert.Equal(string.Empty, s.fromByteFile("abc"));
 		}
 
@@ -155,9 +157,9 @@ namespace LyrikString.Tests
 			s.fileSave(f, "hello", 0, true, Strings.Encodings.UTF16);
 			s.fileSave(f, "J", -5, false, Strings.Encodings.Binary);
 			Assert.Equal(new byte[] { 0x4A, 0xFE, 0x68, 0x00 }, File.ReadAllBytes(f)[..4]);
-			s.fileSave(f, "hello", 0, true, Strings.Encodings.UTF16);
-			s.fileSave(f, "€", 100, false, Strings.Encodings.ASCII);
-			Assert.Equal("hello€", s.fileRead(f, 0, 0));
+			s.fileSave(f, "a", 0, true, Strings.Encodings.UTF16);
+			s.fileSave(f, "b", 100, false, Strings.Encodings.ASCII);
+			Assert.Equal("ab", s.fileRead(f, 0, 0));
 		}
 
 		[Fact]
