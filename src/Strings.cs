@@ -321,8 +321,9 @@ namespace LyrikString
 						}
 						break;
 
-					// A space is dropped at the start of the output and right after a line break.
-					case (char)32: if(j > 0 && res[j-1] != (char)10) { res[j] = ch2; j++; } break;
+					// Inside a tag a space goes to the tag name; else it is dropped at the start of
+					// the output and right after a line break.
+					case (char)32: if(k > 0) { tag = tag + ch2; } else if(j > 0 && res[j-1] != (char)10) { res[j] = ch2; j++; } break;
 
 					default:
 						if(k > 0) { tag = tag + ch2; } else { res[j] = ch2; j++; }

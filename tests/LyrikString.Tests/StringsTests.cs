@@ -134,6 +134,8 @@ namespace LyrikString.Tests
 		{
 			Strings s = new Strings();
 			Assert.Equal("a\r\n\r\nb\r\nc <b>", s.parseHTML(" a \r\n<P>b  <br> c <i>&lt;b&gt;</i>"));
+			Assert.Equal("Hello World", s.parseHTML("Hello <b class=\"x\">World</b>"));
+			Assert.Equal("x\r\ny", s.parseHTML("x<br />y"));
 		}
 
 		[Fact]
