@@ -25,7 +25,8 @@ namespace LyrikString
 
 		private System.Text.Encoding enc_ASCII = System.Text.Encoding.ASCII;
 
-		// Code-page charsets such as windows-1252 are known to GetEncoding only once this provider is registered.
+		// Code-page charsets such as windows-1252 are known to GetEncoding only once this provider
+		// is registered.
 		static Strings()
 		{
 			System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
