@@ -1,11 +1,11 @@
 using System;
-using LyrikString;
 
 namespace LyrikString.Example
 {
 	public class Program
 	{
-		// Reads an HTML file (whatever its mark), prints its text and saves that text as UTF-8 with a mark.
+		// Reads an HTML file (whatever its mark), prints its text and saves that text as UTF-8
+		// with a mark.
 		public static int Main(string[] args)
 		{
 			if(args.Length < 2)

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using LyrikString;
 using Xunit;
 
 namespace LyrikString.Tests
