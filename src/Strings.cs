@@ -35,7 +35,7 @@ namespace LyrikString
 		//	- DefaultCharset
 		public string DefaultCharset
 		{
-			get { return enc_ASCII.EncodingName; }
+			get { return enc_ASCII.WebName; }
 			// An unknown charset name throws inside GetEncoding and is swallowed, so the previous
 			// encoding stays in use.
 			set { try
@@ -258,7 +258,7 @@ namespace LyrikString
 		{
 			byte[] b = toByteArray(Input, Encode);
 			string s = fromByteArray(b, Encodings.Binary);
-			return HttpUtility.UrlEncode(s);
+			return HttpUtility.UrlEncode(s, System.Text.Encoding.Latin1);
 		}
 		
 		//	- fromURL
@@ -270,7 +270,7 @@ namespace LyrikString
 		//	- fromURL+
 		public string fromURL(string Input, Encodings Encode)
 		{
-			string s = HttpUtility.UrlDecode(Input);
+			string s = HttpUtility.UrlDecode(Input, System.Text.Encoding.Latin1);
 			byte[] b = toByteArray(s, Encodings.Binary);
 			return fromByteArray(b, Encode);
 		}
@@ -299,6 +299,8 @@ namespace LyrikString
 					// instead of the output.
 					case (char)60: tag = string.Empty; k++; break;
 					case (char)62:
+						// A '>' with no open tag is text.
+						if(k == 0) { res[j] = ch2; j++; break; }
 						k--;
 						// Only P and BR tags add line breaks. Every other tag and its attributes
 						// are dropped.
@@ -353,7 +355,7 @@ namespace LyrikString
 				byte[] b;
 				long p;
 				// When writing past the start, the encoding of the file's existing mark overrides
-				// Encode, so the added text matches the file.
+				// Encode, so the added text matches the file; a file with no mark keeps Encode.
 				if(fileIO.Position >= 4)
 				{
 					b = new byte[4];
@@ -361,7 +363,7 @@ namespace LyrikString
 					fileIO.Position = 0;
 					fileIO.Read(b, 0, 4);
 					fileIO.Position = p;
-					Encode = fileBOM(b);
+					if(fileBOM(b) != Encodings.Binary) { Encode = fileBOM(b); }
 				}
 				// A mark is written only when the write starts at byte 0.
 				if(fileIO.Position == 0)
@@ -418,7 +420,7 @@ namespace LyrikString
 				// A Length of zero or less reads from the position to the end of the file.
 				if(Length <= 0) { Length = (int)(fileIO.Length - fileIO.Position); }
 				b = new byte[Length];
-				fileIO.Read(b, 0, b.Length);
+				Array.Resize(ref b, fileIO.Read(b, 0, b.Length));
 				outstr = this.fromByteArray(b, (Encodings)Encode);
 			}
 			finally

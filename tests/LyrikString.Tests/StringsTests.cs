@@ -16,7 +16,7 @@ namespace LyrikString.Tests
 		public void DefaultCharset_SwitchesOnKnownNameOnly()
 		{
 			Strings s = new Strings();
-			Assert.Equal("US-ASCII", s.DefaultCharset);
+			Assert.Equal("us-ascii", s.DefaultCharset);
 			Assert.Equal(new byte[] { 0x3F }, s.toByteArray("€", Strings.Encodings.ASCII));
 			s.DefaultCharset = "windows-1252";
 			string name = s.DefaultCharset;
@@ -124,7 +124,7 @@ namespace LyrikString.Tests
 			Assert.Equal("a+b%26c", s.toURL("a b&c"));
 			Assert.Equal("a b&c", s.fromURL("a+b%26c"));
 			string url = s.toURL("é €", Strings.Encodings.UTF16);
-			Assert.Equal("%c3%a9%00+%00%c2%ac+", url);
+			Assert.Equal("%e9%00+%00%ac+", url);
 			Assert.Equal("é €", s.fromURL(url, Strings.Encodings.UTF16));
 		}
 
@@ -135,6 +135,7 @@ namespace LyrikString.Tests
 			Assert.Equal("a\r\n\r\nb\r\nc <b>", s.parseHTML(" a \r\n<P>b  <br> c <i>&lt;b&gt;</i>"));
 			Assert.Equal("Hello World", s.parseHTML("Hello <b class=\"x\">World</b>"));
 			Assert.Equal("x\r\ny", s.parseHTML("x<br />y"));
+			Assert.Equal("a\r\nb > c", s.parseHTML("a<br>b > c"));
 		}
 
 		[Fact]
@@ -161,6 +162,9 @@ namespace LyrikString.Tests
 			s.fileSave(f, "a", 0, true, Strings.Encodings.UTF16);
 			s.fileSave(f, "b", 100, false, Strings.Encodings.ASCII);
 			Assert.Equal("ab", s.fileRead(f, 0, 0));
+			s.fileSave(f, "abcd", 0, true, Strings.Encodings.Binary);
+			s.fileSave(f, "€", 100, false, Strings.Encodings.UTF8);
+			Assert.Equal(new byte[] { 0x61, 0x62, 0x63, 0x64, 0xE2, 0x82, 0xAC }, File.ReadAllBytes(f));
 		}
 
 		[Fact]
@@ -172,6 +176,7 @@ namespace LyrikString.Tests
 			Assert.Equal("héllo", s.fileRead(f, 0, 0));
 			Assert.Equal("él", s.fileRead(f, 1, 3));
 			Assert.Equal("llo", s.fileRead(f, 3, -1));
+			Assert.Equal("llo", s.fileRead(f, 3, 9));
 			File.WriteAllBytes(f, new byte[] { 0xEF, 0xBB, 0xBF });
 			Assert.Equal("\xEF\xBB\xBF", s.fileRead(f, 0, 0));
 			Assert.Throws<FileNotFoundException>(() => s.fileRead(Path.Combine(dir, "missing.txt"), 0, 0));
