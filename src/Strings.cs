@@ -292,13 +292,13 @@ namespace LyrikString
 				ch2 = Input[i];
 				switch(ch2)
 				{
-					case (char)13: break;
-					case (char)10: break;
+					case '\r': break;
+					case '\n': break;
 
 					// k counts open '<', and while it is above zero, chars build the tag name
 					// instead of the output.
-					case (char)60: tag = string.Empty; k++; break;
-					case (char)62:
+					case '<': tag = string.Empty; k++; break;
+					case '>':
 						// A '>' with no open tag is text.
 						if(k == 0) { res[j] = ch2; j++; break; }
 						k--;
@@ -308,17 +308,17 @@ namespace LyrikString
 						{
 							case "P":
 								while(j > 0 && res[j-1] == ' ') j--;
-								res[j] = (char)13;		// \r
-								res[j+1] = (char)10;	// \n
-								res[j+2] = (char)13;
-								res[j+3] = (char)10;
+								res[j] = '\r';
+								res[j+1] = '\n';
+								res[j+2] = '\r';
+								res[j+3] = '\n';
 								j+=4;
 								break;
 							case "BR":
 							case "BR/":
 								while(j > 0 && res[j-1] == ' ') j--;
-								res[j] = (char)13;		// \r
-								res[j+1] = (char)10;	// \n
+								res[j] = '\r';
+								res[j+1] = '\n';
 								j+=2;
 								break;
 						}
@@ -326,7 +326,7 @@ namespace LyrikString
 
 					// Inside a tag a space goes to the tag name; else it is dropped at the start of
 					// the output and right after a line break.
-					case (char)32: if(k > 0) { tag = tag + ch2; } else if(j > 0 && res[j-1] != (char)10) { res[j] = ch2; j++; } break;
+					case ' ': if(k > 0) { tag = tag + ch2; } else if(j > 0 && res[j-1] != '\n') { res[j] = ch2; j++; } break;
 
 					default:
 						if(k > 0) { tag = tag + ch2; } else { res[j] = ch2; j++; }
