@@ -284,13 +284,12 @@ namespace LyrikString
 			string tag = string.Empty;
 			int j = 0;
 			int k = 0;
-			char ch2;
+			char ch;
 			int i;
-			string url;
 			for(i = 0; i < Input.Length; i++)
 			{
-				ch2 = Input[i];
-				switch(ch2)
+				ch = Input[i];
+				switch(ch)
 				{
 					case '\r': break;
 					case '\n': break;
@@ -300,7 +299,7 @@ namespace LyrikString
 					case '<': tag = string.Empty; k++; break;
 					case '>':
 						// A '>' with no open tag is text.
-						if(k == 0) { res[j] = ch2; j++; break; }
+						if(k == 0) { res[j] = ch; j++; break; }
 						k--;
 						// Only P and BR tags add line breaks. Every other tag and its attributes
 						// are dropped.
@@ -326,17 +325,16 @@ namespace LyrikString
 
 					// Inside a tag a space goes to the tag name; else it is dropped at the start of
 					// the output and right after a line break.
-					case ' ': if(k > 0) { tag = tag + ch2; } else if(j > 0 && res[j-1] != '\n') { res[j] = ch2; j++; } break;
+					case ' ': if(k > 0) { tag = tag + ch; } else if(j > 0 && res[j-1] != '\n') { res[j] = ch; j++; } break;
 
 					default:
-						if(k > 0) { tag = tag + ch2; } else { res[j] = ch2; j++; }
+						if(k > 0) { tag = tag + ch; } else { res[j] = ch; j++; }
 						break;
 				}
 			}
-			url = new string(res, 0, j);
 			// Entities are decoded only after the tags are stripped, so "&lt;" in the text is
 			// never taken as a tag.
-			return this.fromHTML(url);
+			return this.fromHTML(new string(res, 0, j));
 		}
 
 		//	- fileSave
