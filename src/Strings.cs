@@ -54,7 +54,7 @@ namespace LyrikString
 			byte[] res;
 			int j;
 			int j1;
-			Byte[] result;
+			byte[] result;
 			int i;
 
 			switch (Encode)
@@ -419,7 +419,7 @@ namespace LyrikString
 				if(Length <= 0) { Length = (int)(fileIO.Length - fileIO.Position); }
 				b = new byte[Length];
 				Array.Resize(ref b, fileIO.Read(b, 0, b.Length));
-				outstr = this.fromByteArray(b, (Encodings)Encode);
+				outstr = this.fromByteArray(b, Encode);
 			}
 			finally
 			{
