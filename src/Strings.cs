@@ -23,7 +23,7 @@ namespace LyrikString
 			UTF32 = 6
 		}
 
-		private System.Text.Encoding enc_ASCII = System.Text.Encoding.ASCII;
+		private System.Text.Encoding enc_DefaultCharset = System.Text.Encoding.ASCII;
 
 		// Code-page charsets such as windows-1252 are known to GetEncoding only once this provider
 		// is registered.
@@ -35,14 +35,14 @@ namespace LyrikString
 		//	- DefaultCharset
 		public string DefaultCharset
 		{
-			get { return enc_ASCII.WebName; }
+			get { return enc_DefaultCharset.WebName; }
 			// An unknown charset name throws inside GetEncoding and is swallowed, so the previous
 			// encoding stays in use.
 			set { try
 			{
 				System.Text.Encoding enc = System.Text.Encoding.GetEncoding(value);
 				if (enc != null)
-					enc_ASCII = enc;
+					enc_DefaultCharset = enc;
 			} catch { } }
 		}
 
@@ -89,7 +89,7 @@ namespace LyrikString
 						return result;
 					}
 
-				case Encodings.ASCII: return enc_ASCII.GetBytes(Input);
+				case Encodings.ASCII: return enc_DefaultCharset.GetBytes(Input);
 				case Encodings.UTF16: return System.Text.Encoding.Unicode.GetBytes(Input);
 				case Encodings.UTF16BE: return System.Text.Encoding.BigEndianUnicode.GetBytes(Input);
 				case Encodings.UTF7: return System.Text.Encoding.UTF7.GetBytes(Input);
@@ -114,7 +114,7 @@ namespace LyrikString
 					for(i = Input.Length-1; i >= 0; i--) { temp[i] = (char)Input[i]; }
 					return new string(temp);
 			
-				case Encodings.ASCII: return enc_ASCII.GetString(Input);
+				case Encodings.ASCII: return enc_DefaultCharset.GetString(Input);
 				case Encodings.UTF16: return System.Text.Encoding.Unicode.GetString(Input);
 				case Encodings.UTF16BE: return System.Text.Encoding.BigEndianUnicode.GetString(Input);
 				case Encodings.UTF7: return System.Text.Encoding.UTF7.GetString(Input);
@@ -139,7 +139,7 @@ namespace LyrikString
 				if(b[0] == 0xFE && b[1] == 0xFF) { return System.Text.Encoding.BigEndianUnicode.GetString(b, 2, b.Length - 2); }
 				if(b[0] == 0xEF && b[1] == 0xBB && b[2] == 0xBF) { return System.Text.Encoding.UTF8.GetString(b, 3, b.Length - 3); }
 				// Without a mark, the bytes are decoded with the DefaultCharset encoding.
-				return enc_ASCII.GetString(b);
+				return enc_DefaultCharset.GetString(b);
 			}
 			return string.Empty;
 		}
